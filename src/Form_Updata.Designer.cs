@@ -105,6 +105,8 @@ namespace Updata
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            // Mono: 先設 Text, ClientSize 才算入標題列
+            this.Text = "WelmeRix.Cytevik PUBG 優化器更新工具 [組建: 1.0.2]";
             this.ClientSize = new System.Drawing.Size(661, 468);
             this.ControlBox = false;
             this.Controls.Add(this.linkLabel1);
@@ -119,7 +121,6 @@ namespace Updata
             this.MinimizeBox = false;
             this.Name = "Form_Updata";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Text = "WelmeRix.Cytevik PUBG 優化器更新工具 [組建: 1.0.2]";
             this.Load += new System.EventHandler(this.Form_Updata_Load);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).EndInit();
