@@ -42,8 +42,14 @@ namespace Updata
                 while (Listener.IsListening)
                 {
                     HttpListenerContext context;
-                    try { context = Listener.GetContext(); }
-                    catch { return; }
+                    try
+                    {
+                        context = Listener.GetContext();
+                    }
+                    catch
+                    {
+                        return;
+                    }
                     string path = context.Request.Url.AbsolutePath;
                     lock (Requested) Requested.Add(path);
                     byte[] body = Answer(path);
@@ -112,8 +118,10 @@ namespace Updata
             Answer = path => path.EndsWith(".php") ? Version_Json("1.0.2") : path == "/update.zip" ? archive : null;
             Serve();
 
-            var form = Run_Until("完成安裝優化工具!", 30);
+            // 安裝完成並刪除壓縮檔後, 列表最後加一行空白
+            var form = Run_Until("", 30);
             var lines = Lines(form);
+            Assert.Equal("完成安裝優化工具!", lines[lines.Count - 2]);
             Assert.Contains("伺服器文件版本: 2.5.0", lines);
             Assert.Contains("需要的更新下載器版本: 1.0.2", lines);
             Assert.Single(lines, line => line.StartsWith("伺服器文件大小: "));
@@ -121,11 +129,6 @@ namespace Updata
             Assert.Equal("內容 子資料夾/檔案.txt", File.ReadAllText(Installed_Path("子資料夾/檔案.txt")));
             Assert.False(File.Exists(Path.Combine(Application.StartupPath, "..", "outside.txt")));
             Assert.Equal(100, ((ProgressBar)form.Controls["ProgressBar_Download"]).Value);
-            var watch = Stopwatch.StartNew();
-            while (File.Exists(Installed_Path("TestZIP.rar")) && watch.Elapsed.TotalSeconds < 5)
-            {
-                Application.DoEvents();
-            }
             Assert.False(File.Exists(Installed_Path("TestZIP.rar")));
             form.Close();
         }
