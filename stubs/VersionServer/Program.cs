@@ -17,6 +17,7 @@ namespace VersionServer
             string Folder = Path.GetFullPath(args[1]);
             string Release = args[2];
             string Updater_Ver = args.Length > 3 ? args[3] : "1.0.2";
+            ZipStrings.UseUnicode = true;   // 檔名以 UTF-8 標記存入
 
             // 請求經由 proxy 而來, 帶著原本的主機名, 所以聽所有主機名
             HttpListener listener = new HttpListener();
@@ -42,8 +43,6 @@ namespace VersionServer
                 }
                 else if (path == "/update.zip")
                 {
-                    // 檔名以 UTF-8 標記存入
-                    ZipStrings.UseUnicode = true;
                     MemoryStream zip = new MemoryStream();
                     new FastZip().CreateZip(zip, Folder, true, null, null);
                     body = zip.ToArray();
