@@ -62,6 +62,7 @@ namespace Updata
             catch (WebException webException)
             {
                 response = webException.Response as HttpWebResponse;
+                if (response != null) response.Close();
                 Now_Retry++;
                 Updata_ListBox("版本檢查失敗: " + webException.Message.ToString() + " ( " + Now_Retry + " / " + Max_Retry + " )");
 
@@ -205,62 +206,62 @@ namespace Updata
             Updata_ListBox("正在安裝優化工具...");
             await TaskEx.Delay(1);
 
-            ZipInputStream s = new ZipInputStream(File.OpenRead(zip));
-            Encoding enc = Encoding.GetEncoding("big5");
-            ZipConstants.DefaultCodePage = enc.CodePage;
-            ZipEntry theEntry = s.GetNextEntry();
-
-            string baseFolder = Path.GetFullPath(string.IsNullOrEmpty(outFolder) ? "." : outFolder);
-            if (!baseFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            using (ZipInputStream s = new ZipInputStream(File.OpenRead(zip)))
             {
-                baseFolder += Path.DirectorySeparatorChar;
-            }
+                Encoding enc = Encoding.GetEncoding("big5");
+                ZipConstants.DefaultCodePage = enc.CodePage;
+                ZipEntry theEntry = s.GetNextEntry();
 
-            while (theEntry != null)
-            {
-                string directoryName = theEntry.Name;
-                byte[] data = new byte[4096];
-
-                string fileName = Path.Combine(outFolder, theEntry.Name);
-
-                // 只解压到程序目录之内
-                if (!Path.GetFullPath(fileName).StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))
+                string baseFolder = Path.GetFullPath(string.IsNullOrEmpty(outFolder) ? "." : outFolder);
+                if (!baseFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
-                    theEntry = s.GetNextEntry();
-                    continue;
+                    baseFolder += Path.DirectorySeparatorChar;
                 }
 
-                //创建目录
-                string directoryPath = Path.GetDirectoryName(fileName);
-                if (directoryPath.Length > 0) Directory.CreateDirectory(directoryPath);
+                while (theEntry != null)
+                {
+                    string directoryName = theEntry.Name;
+                    byte[] data = new byte[4096];
 
-                // 文件或目录是否存在
-                string dir = Path.GetFileName(fileName);
-                if (dir.Length == 0) 
-                {
-                    theEntry = s.GetNextEntry();
-                }
-                // 开始解压
-                else
-                {
-                    using (FileStream streamWriter = File.Create(fileName))
+                    string fileName = Path.Combine(outFolder, theEntry.Name);
+
+                    // 只解压到程序目录之内
+                    if (!Path.GetFullPath(fileName).StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))
                     {
-                        StreamUtils.Copy(s, streamWriter, data);
+                        theEntry = s.GetNextEntry();
+                        continue;
                     }
 
-                    // 清理变数
-                    theEntry = s.GetNextEntry();
-                    directoryName = null;
-                    data = null;
-                    fileName = null;
-                    dir = null;
-                }
+                    //创建目录
+                    string directoryPath = Path.GetDirectoryName(fileName);
+                    if (directoryPath.Length > 0) Directory.CreateDirectory(directoryPath);
+
+                    // 文件或目录是否存在
+                    string dir = Path.GetFileName(fileName);
+                    if (dir.Length == 0) 
+                    {
+                        theEntry = s.GetNextEntry();
+                    }
+                    // 开始解压
+                    else
+                    {
+                        using (FileStream streamWriter = File.Create(fileName))
+                        {
+                            StreamUtils.Copy(s, streamWriter, data);
+                        }
+
+                        // 清理变数
+                        theEntry = s.GetNextEntry();
+                        directoryName = null;
+                        data = null;
+                        fileName = null;
+                        dir = null;
+                    }
                 
+                }
+
+                Updata_ListBox("完成安裝優化工具!");
             }
-
-            Updata_ListBox("完成安裝優化工具!");
-
-            s.Close();
 
             // 解压完成后删除档案
             try
