@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -68,11 +69,11 @@ namespace Updata
 
                 if (Now_Retry >= Max_Retry) // 超過重試次數, 中斷程式
                 {
-                    TaskEx.Run(() => Download_Cancel());
+                    Task.Run(() => Download_Cancel());
                 }
                 else // 還有重試機會, 等待後重試
                 {
-                    TaskEx.Run(() => VersionCheck_Fail());
+                    Task.Run(() => VersionCheck_Fail());
                 }
 
                 return false;
@@ -104,13 +105,13 @@ namespace Updata
 
         private async void VersionCheck_Fail()
         {
-            await TaskEx.Delay(1000);
+            await Task.Delay(1000);
             Updata_ListBox("版本檢查失敗: 3秒後重試");
-            await TaskEx.Delay(1000);
+            await Task.Delay(1000);
             Updata_ListBox("版本檢查失敗: 2秒後重試");
-            await TaskEx.Delay(1000);
+            await Task.Delay(1000);
             Updata_ListBox("版本檢查失敗: 1秒後重試");
-            await TaskEx.Delay(1000);
+            await Task.Delay(1000);
             if (Version_Checker())
             {
                 Call_Start_Download();
@@ -149,7 +150,7 @@ namespace Updata
             {
                 File.WriteAllBytes(File_Path, e.Result);
                 Updata_ListBox("更新文件下載完成!");
-                TaskEx.Run(() => Download_UnZIP(File_Path, Updata_Path));
+                Task.Run(() => Download_UnZIP(File_Path, Updata_Path));
             }
             else
             {
@@ -158,11 +159,11 @@ namespace Updata
 
                 if (Now_Retry >= Max_Retry) // 超過重試次數, 中斷程式
                 {
-                    TaskEx.Run(() => Download_Cancel());
+                    Task.Run(() => Download_Cancel());
                 }
                 else // 還有重試機會, 等待後重試
                 {
-                    TaskEx.Run(() => Download_Fail());
+                    Task.Run(() => Download_Fail());
                 }
 
                 return;
@@ -183,20 +184,20 @@ namespace Updata
         // 下载失败
         private async void Download_Fail()
         {
-            await TaskEx.Delay(1000);
+            await Task.Delay(1000);
             Updata_ListBox("下載失敗: 3秒後重試");
-            await TaskEx.Delay(1000);
+            await Task.Delay(1000);
             Updata_ListBox("下載失敗: 2秒後重試");
-            await TaskEx.Delay(1000);
+            await Task.Delay(1000);
             Updata_ListBox("下載失敗: 1秒後重試");
-            await TaskEx.Delay(1000);
+            await Task.Delay(1000);
             Call_Start_Download();
         }
 
         // 取消任务/中断
         private async void Download_Cancel()
         {
-            await TaskEx.Delay(1000);
+            await Task.Delay(1000);
             Updata_ListBox("無法連線到伺服器: 請重新啟動更新工具!");
         }
 
@@ -204,7 +205,7 @@ namespace Updata
         private async void Download_UnZIP(string zip, string outFolder)
         {
             Updata_ListBox("正在安裝優化工具...");
-            await TaskEx.Delay(1);
+            await Task.Delay(1);
 
             using (ZipInputStream s = new ZipInputStream(File.OpenRead(zip)))
             {
