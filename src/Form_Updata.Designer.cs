@@ -60,7 +60,7 @@ namespace Updata
             this.btn_close.TabIndex = 3;
             this.btn_close.Text = "退出";
             this.btn_close.UseVisualStyleBackColor = true;
-            this.btn_close.Click += new System.EventHandler(this.button1_Click);
+            this.btn_close.Click += new System.EventHandler(this.btn_close_Click);
             // 
             // btn_run
             // 

@@ -351,7 +351,7 @@ namespace Updata
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btn_close_Click(object sender, EventArgs e)
         {
             Environment.Exit(1); // 退出当前進程
         }
