@@ -65,7 +65,7 @@ namespace Updata
                 response = webException.Response as HttpWebResponse;
                 if (response != null) response.Close();
                 Now_Retry++;
-                Updata_ListBox("版本檢查失敗: " + webException.Message.ToString() + " ( " + Now_Retry + " / " + Max_Retry + " )");
+                Updata_ListBox("版本檢查失敗: " + webException.Message + " ( " + Now_Retry + " / " + Max_Retry + " )");
 
                 if (Now_Retry >= Max_Retry) // 超過重試次數, 中斷程式
                 {
@@ -138,7 +138,7 @@ namespace Updata
                 }
 
                 // 進度計算
-                double progressPercentage = (double)e.BytesReceived / (double)e.TotalBytesToReceive * 100;
+                double progressPercentage = (double)e.BytesReceived / e.TotalBytesToReceive * 100;
                 int nowProgress = Convert.ToInt32(Math.Round(progressPercentage, 0));
                 Updata_ProgressBar(nowProgress);
         }
@@ -155,7 +155,7 @@ namespace Updata
             else
             {
                 Now_Retry++;
-                Updata_ListBox("下載失敗: " + e.Error.Message.ToString() + " ( " + Now_Retry + " / " + Max_Retry + " )");
+                Updata_ListBox("下載失敗: " + e.Error.Message + " ( " + Now_Retry + " / " + Max_Retry + " )");
 
                 if (Now_Retry >= Max_Retry) // 超過重試次數, 中斷程式
                 {
@@ -221,7 +221,6 @@ namespace Updata
 
                 while (theEntry != null)
                 {
-                    string directoryName = theEntry.Name;
                     byte[] data = new byte[4096];
 
                     string fileName = Path.Combine(outFolder, theEntry.Name);
@@ -253,7 +252,6 @@ namespace Updata
 
                         // 清理变数
                         theEntry = s.GetNextEntry();
-                        directoryName = null;
                         data = null;
                         fileName = null;
                         dir = null;
